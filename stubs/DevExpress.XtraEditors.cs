@@ -19,7 +19,6 @@ namespace DevExpress.XtraEditors
         // The value of the bar, in percent
         public object EditValue
         {
-            get { return Value; }
             set { Value = (int)value; }
         }
 
