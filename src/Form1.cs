@@ -96,7 +96,7 @@ namespace AutoUpdater
         void webClient_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
             labelControl.Text = StringTable.PrepareFiles;
-            UnZip();
+            UnZip(e.Error);
         }
 
         void webClient_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
@@ -130,14 +130,20 @@ namespace AutoUpdater
             }
         }
 
-        // Unzip update file
-        void UnZip()
+        // Unzip update file, unless the download failed
+        void UnZip(Exception downloadError)
         {
+            bool unzipped = false;
             try
             {
                 try
                 {
+                    if (downloadError != null)
+                    {
+                        throw downloadError;
+                    }
                     ZipHelper.UnZip(FileName + "\\" + _UpdateFileName, FileName);
+                    unzipped = true;
                 }
                 catch (Exception ex)
                 {
@@ -146,7 +152,10 @@ namespace AutoUpdater
             }
             finally
             {
-                MessageBox.Show(StringTable.UpdateComplete);
+                if (unzipped)
+                {
+                    MessageBox.Show(StringTable.UpdateComplete);
+                }
                 ProcessStartInfo info = new ProcessStartInfo();
                 info.UseShellExecute = false;
                 info.CreateNoWindow = true;

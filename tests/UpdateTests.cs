@@ -12,8 +12,9 @@ namespace AutoUpdater
 {
     public class UpdateTests
     {
-        // Run the updater as the README starts it, in a new app folder, against a zip served here (404 when null)
-        static string RunUpdater(byte[] zip)
+        // Run the updater as the README starts it, in a new app folder, against a zip served here (404 when null);
+        // shown gets the text of each message box, copied with Ctrl+C before Return closes it
+        static string RunUpdater(byte[] zip, out string shown)
         {
             string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(folder);
@@ -47,11 +48,18 @@ namespace AutoUpdater
             info.UseShellExecute = false;
             info.WorkingDirectory = folder;
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            shown = "";
             using (Process updater = Process.Start(info))
             {
                 for (int i = 0; i < 60 && !updater.WaitForExit(1000); i++)
                 {
-                    Process.Start("xdotool", "key Return").WaitForExit();
+                    ProcessStartInfo keys = new ProcessStartInfo("sh", "-c \"xdotool key ctrl+c; sleep 0.3; timeout 2 xclip -o -selection clipboard; xdotool key Return\"");
+                    keys.UseShellExecute = false;
+                    keys.RedirectStandardOutput = true;
+                    using (Process copy = Process.Start(keys))
+                    {
+                        shown += copy.StandardOutput.ReadToEnd();
+                    }
                 }
                 Assert.True(updater.HasExited);
             }
@@ -80,17 +88,27 @@ namespace AutoUpdater
                 }
             }
 
-            string folder = RunUpdater(zip.ToArray());
+            string shown;
+            string folder = RunUpdater(zip.ToArray(), out shown);
 
+            Assert.Contains("Update complete.", shown);
             Assert.Equal("new", File.ReadAllText(Path.Combine(folder, "data.txt")));
             Assert.Equal("new", File.ReadAllText(Path.Combine(folder, "sub", "new.txt")));
         }
 
         [Fact]
-        public void FailedDownloadLeavesTheFolderAndStartsTheProgram()
+        public void FailedDownloadOrUnzipShowsTheErrorLeavesTheFolderAndStartsTheProgram()
         {
-            string folder = RunUpdater(null);
+            string shown;
+            string folder = RunUpdater(null, out shown);
 
+            Assert.Contains("(404)", shown);
+            Assert.DoesNotContain("Update complete.", shown);
+            Assert.Equal("old", File.ReadAllText(Path.Combine(folder, "data.txt")));
+
+            folder = RunUpdater(Encoding.ASCII.GetBytes("not a zip"), out shown);
+
+            Assert.DoesNotContain("Update complete.", shown);
             Assert.Equal("old", File.ReadAllText(Path.Combine(folder, "data.txt")));
         }
     }
