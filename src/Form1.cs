@@ -70,7 +70,7 @@ namespace AutoUpdater
         #region MyVariables
         string DownloadUrl;
         string _UpdateFileName;
-        string FileName;
+        string AppFolder;
         #endregion
 
         #region WebClientStuff
@@ -108,7 +108,7 @@ namespace AutoUpdater
         void DownloadUpdate()
         {
             _UpdateFileName = DownloadUrl.Substring(DownloadUrl.LastIndexOf("/") + 1, DownloadUrl.Length - DownloadUrl.LastIndexOf("/") - 1);
-            FileName = GetCurrentDirectory();
+            AppFolder = GetCurrentDirectory();
 
             try
             {
@@ -122,7 +122,7 @@ namespace AutoUpdater
             try
             {
                 labelControl.Text = StringTable.InitiateDownload;
-                webClient.DownloadFileAsync(new Uri(DownloadUrl), FileName + "\\" + _UpdateFileName);
+                webClient.DownloadFileAsync(new Uri(DownloadUrl), AppFolder + "\\" + _UpdateFileName);
             }
             catch (WebException ex)
             {
@@ -142,7 +142,7 @@ namespace AutoUpdater
                     {
                         throw downloadError;
                     }
-                    ZipHelper.UnZip(FileName + "\\" + _UpdateFileName, FileName);
+                    ZipHelper.UnZip(AppFolder + "\\" + _UpdateFileName, AppFolder);
                     unzipped = true;
                 }
                 catch (Exception ex)
@@ -159,15 +159,15 @@ namespace AutoUpdater
                 ProcessStartInfo info = new ProcessStartInfo();
                 info.UseShellExecute = false;
                 info.CreateNoWindow = true;
-                File.Delete(FileName + "\\" + _UpdateFileName);
-                if (File.Exists(FileName + LookupString(198)))
+                File.Delete(AppFolder + "\\" + _UpdateFileName);
+                if (File.Exists(AppFolder + LookupString(198)))
                 {
-                    info.FileName = FileName + LookupString(198);
+                    info.FileName = AppFolder + LookupString(198);
                 }
 
-                if (File.Exists(FileName + LookupString(228)))
+                if (File.Exists(AppFolder + LookupString(228)))
                 {
-                    info.FileName = FileName + LookupString(228);
+                    info.FileName = AppFolder + LookupString(228);
                 }
 
                 Process.Start(info);
