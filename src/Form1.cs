@@ -173,8 +173,7 @@ namespace AutoUpdater
                 Process.Start(info);
                 Application.Exit();
 
-                Process currentProcess = Process.GetCurrentProcess();
-                currentProcess.Kill();
+                Process.GetCurrentProcess().Kill();
             }
         }
 
